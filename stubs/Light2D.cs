@@ -1,0 +1,13 @@
+// Stand-in for the Universal Render Pipeline's 2D lights: a point light that keeps its radii.
+namespace UnityEngine.Experimental.Rendering.Universal
+{
+    public class Light2D : Component
+    {
+        public float pointLightInnerRadius, pointLightOuterRadius;
+    }
+}
+
+namespace UnityEngine.Rendering.Universal
+{
+    class Unused { }
+}

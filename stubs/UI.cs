@@ -1,0 +1,16 @@
+// Stand-in for Unity's UI package (and the UI Toolkit namespace that the scripts import unused).
+namespace UnityEngine.UI
+{
+    public class Image : Component
+    {
+        public Sprite sprite;
+
+        // There is no renderer to size the image for.
+        public void SetNativeSize() { }
+    }
+}
+
+namespace UnityEngine.UIElements
+{
+    class Unused { }
+}
