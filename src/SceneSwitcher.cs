@@ -7,6 +7,8 @@ public class SceneSwitcher : MonoBehaviour
 {
     void Start()
     {
+        // A won level leaves the time scale at 0, which would stall the menu music's wait.
+        Time.timeScale = 1f;
         StartCoroutine(DoMenuMusic());
     }
 
