@@ -40,7 +40,7 @@ public static class Game
     static readonly Vector2[] scatterTargets = { new Vector2(4, 10), new Vector2(-9, 10), new Vector2(4, -8), new Vector2(-9, -8) };
 
     public static int scene;
-    public static GameObject player;
+    public static PlayerController player;
     public static TextMeshProUGUI scoreText, livesText, incscoreText;
     public static Tilemap walls, pellets, powerups;
     public static Image itemImage;
@@ -77,12 +77,11 @@ public static class Game
     public static string Status()
     {
         if (scene == 0) return "scene 0";
-        var controller = player.GetComponent<PlayerController>();
-        return $"scene {scene} | player {At(player)} | score {scoreText.text} | {livesText.text} | item {controller.currItem} | "
-            + string.Join(" ", ghosts.Select(g => g.ghostName + " " + At(g.gameObject)));
+        return $"scene {scene} | player {At(player)} | score {scoreText.text} | {livesText.text} | item {player.currItem} | "
+            + string.Join(" ", ghosts.Select(g => g.ghostName + " " + At(g)));
     }
 
-    static string At(GameObject o) => $"({o.transform.position.x:0.##}, {o.transform.position.y:0.##})";
+    static string At(Component c) => $"({c.transform.position.x:0.##}, {c.transform.position.y:0.##})";
 
     static T Add<T>(string name, string tag = "Untagged", float x = 0, float y = 0) where T : Component, new()
     {
@@ -150,9 +149,8 @@ public static class Game
         var blank = Add<SpriteRenderer>("blank");
         blank.sprite = new Sprite { name = "blank" };
 
-        player = Body("player", "Player", start, new Vector2(0, 0));
-        player.AddComponent<PlayerController>()
-            .Set("scoreText", scoreText).Set("anim", player.GetComponent<Animator>())
+        player = Body("player", "Player", start, new Vector2(0, 0)).AddComponent<PlayerController>();
+        player.Set("scoreText", scoreText).Set("anim", player.GetComponent<Animator>())
             .Set("tileMapColliderPellet", pellets).Set("tileMapColliderPowerup", powerups).Set("tileMapColliderWalls", walls)
             .Set("pellet", pellet).Set("powerup", powerup).Set("itemImage", itemImage)
             .Set("bootSprite", new Sprite { name = "boots" }).Set("swordSprite", new Sprite { name = "sword" })
@@ -164,7 +162,7 @@ public static class Game
         {
             ghosts[i] = Body(ghostNames[i], "Enemy", pen, new Vector2(1, 1)).AddComponent<EnemyController>();
             ghosts[i].ghostName = ghostNames[i];
-            ghosts[i].Set("player", player).Set("blinkyTransform", ghosts[0].transform).Set("scatterTarget", scatterTargets[i])
+            ghosts[i].Set("player", player.gameObject).Set("blinkyTransform", ghosts[0].transform).Set("scatterTarget", scatterTargets[i])
                 .Set("livesText", livesText).Set("incscoreText", incscoreText);
         }
     }
