@@ -23,6 +23,12 @@ public class JobTests
         internal static Animator Anim(Component c) => c.GetComponent<Animator>();
     internal static Vector3 At(Component c) => c.transform.position;
 
+    internal static void RunUntil(Func<bool> done, int frames)
+    {
+        for (int i = 0; i < frames && !done(); i++) Game.Run(KeyCode.None, 1);
+        Assert.True(done());
+    }
+
     internal static void Start(int scene)
     {
         Game.Load(scene);
@@ -142,5 +148,116 @@ public class JobTests
         Game.Run(KeyCode.None, 125);
         Assert.False(Anim(blinky).GetBool("InFrightened"));
         Assert.Equal(1, Played("whoosh"));
+    }
+
+    [Fact]
+    public void EatenGhostScoresAndGoesBackToThePen()
+    {
+        Start(1);
+        Game.Run(KeyCode.None, 60);
+        Game.Run(KeyCode.D, 17);
+        Game.Run(KeyCode.S, 10);
+        Game.Run(KeyCode.None, 50);
+        Game.Run(KeyCode.S, 17);
+        Game.Run(KeyCode.A, 100);
+        var blinky = Game.ghosts[0];
+        RunUntil(() => Game.scoreText.text == "000330", 200);
+        Assert.Equal("200", Game.incscoreText.text);
+        Assert.True(Anim(blinky).GetBool("IsEaten"));
+        // It keeps its frightened speed until the next tile centre.
+        Game.Run(KeyCode.None, 15);
+        var from = At(blinky);
+        Game.Run(KeyCode.None, 5);
+        Assert.Equal(1f, Math.Abs(from.x - At(blinky).x) + Math.Abs(from.y - At(blinky).y), 2);
+        RunUntil(() => !Anim(blinky).GetBool("IsEaten"), 200);
+        Assert.Equal((-2, -4), (Mathf.FloorToInt(At(blinky).x), Mathf.FloorToInt(At(blinky).y)));
+        Assert.Equal("", Game.incscoreText.text);
+        Game.Run(KeyCode.None, 10);
+        Assert.True(At(blinky).y < -4);
+    }
+
+    [Fact]
+    public void CaughtPlayerLosesALifeAndRespawnsUntilNoneAreLeft()
+    {
+        Start(2);
+        Game.Run(KeyCode.A, 84);
+        Game.Run(KeyCode.E, 1);
+        Game.Run(KeyCode.D, 30);
+        Game.Run(KeyCode.S, 10);
+        Assert.Equal(PlayerController.Item.Sword, Game.player.currItem);
+        Assert.Equal(5f, Game.player.movespeed);
+        RunUntil(() => Game.livesText.text == "Lives:2", 1000);
+        Assert.Equal(1, Played("playerDeath"));
+        Assert.Equal(PlayerController.Item.None, Game.player.currItem);
+        Assert.Equal("blank", Game.itemImage.sprite.name);
+        var caught = At(Game.player);
+        Game.Run(KeyCode.None, 99);
+        Assert.Equal(caught, At(Game.player));
+        Assert.Equal(0, Played("whoosh"));
+        Game.Run(KeyCode.None, 2);
+        Assert.Equal(new Vector3(-1.5f, 0.5f, 0), At(Game.player));
+        Assert.All(Game.ghosts, g => Assert.Equal(new Vector3(-1.5f, -3.5f, 0), At(g)));
+        Assert.Equal(3f, Game.player.movespeed);
+        Assert.Equal(4f, Game.light.pointLightOuterRadius);
+        Game.Run(KeyCode.D, 5);
+        Assert.Equal(1, Played("whoosh"));
+        Assert.True(At(Game.player).x > -1.5f);
+        RunUntil(() => Game.livesText.text == "Lives:0", 5000);
+        Assert.Equal(1, Played("playerLoss"));
+        Game.Run(KeyCode.None, 150);
+        Assert.Equal(2, Game.scene);
+        Game.Run(KeyCode.None, 2);
+        Assert.Equal(0, Game.scene);
+    }
+
+    [Fact]
+    public void ItemsArePickedUpThenUsedWithE()
+    {
+        Start(2);
+        Game.Run(KeyCode.A, 84);
+        Assert.Equal("000090", Game.scoreText.text);
+        Assert.Equal("boots", Game.itemImage.sprite.name);
+        Assert.Empty(GameObject.FindGameObjectsWithTag("Boots"));
+        // The boots still held are used up when the torch is picked up.
+        Game.Run(KeyCode.D, 150);
+        Assert.Equal("000170", Game.scoreText.text);
+        Assert.Equal(PlayerController.Item.Torch, Game.player.currItem);
+        Assert.Equal("torch", Game.itemImage.sprite.name);
+        Assert.Equal((5f, 0.1f, 3f, 5f), (Game.player.movespeed, Game.player.turnThreshold, Game.light.pointLightInnerRadius, Game.light.pointLightOuterRadius));
+        Assert.Equal(1f, Anim(Game.player).GetLayerWeight(2));
+        Game.Run(KeyCode.E, 1);
+        Assert.Equal((3f, 5f, 7f), (Game.player.movespeed, Game.light.pointLightInnerRadius, Game.light.pointLightOuterRadius));
+        Assert.Equal((0f, 1f), (Anim(Game.player).GetLayerWeight(2), Anim(Game.player).GetLayerWeight(3)));
+        Assert.Equal(PlayerController.Item.None, Game.player.currItem);
+        Assert.Equal("blank", Game.itemImage.sprite.name);
+        Game.Run(KeyCode.A, 50);
+        Game.Run(KeyCode.S, 10);
+        Assert.Equal("sword", Game.itemImage.sprite.name);
+        Assert.Equal(0, Played("swipe"));
+        Game.Run(KeyCode.E, 1);
+        Assert.Equal(1, Played("swipe"));
+        Assert.Equal((2f, 4f), (Game.light.pointLightInnerRadius, Game.light.pointLightOuterRadius));
+    }
+
+    [Fact]
+    public void KeyOpensTheLevel2Exit()
+    {
+        Start(2);
+        Game.Run(KeyCode.A, 84);
+        Game.Run(KeyCode.E, 1);
+        Game.Run(KeyCode.W, 80);
+        Game.Run(KeyCode.D, 30);
+        // Standing on the exit without the key does nothing.
+        Assert.Equal((-3.5f, 8.5f), ((float)Math.Round(At(Game.player).x, 3), At(Game.player).y));
+        Game.Run(KeyCode.None, 1);
+        Assert.Equal(0, Played("winNoise"));
+        Game.Run(KeyCode.D, 40);
+        Assert.Empty(GameObject.FindGameObjectsWithTag("Key"));
+        Game.Run(KeyCode.A, 40);
+        Assert.Equal(1, Played("winNoise"));
+        Assert.True(Anim(Game.player).GetBool("IsWin"));
+        Assert.Null(Game.walls.GetTile(new Vector3Int(-4, 9, 0)));
+        Game.Run(KeyCode.None, 130);
+        Assert.Equal(0, Game.scene);
     }
 }
