@@ -358,7 +358,7 @@ public class EnemyController : MonoBehaviour
                     // Inky aims at 2·(player + heading) − Blinky, treating Blinky's offset from
                     // that point as a mirror; needs blinkyTransform set.
                     target = 2 * player.transform.position;
-                    target += lastVel;
+                    target += 2 * lastVel;
                     var v1 = (Vector2)blinkyTransform.position;
                     target -= v1;
                     break;
