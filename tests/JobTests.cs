@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -6,14 +7,13 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>One test a job of shared/JOBS.md, played on the example's scenes.</summary>
-public class JobTests
+/// <summary>Plays the example's scenes as a fresh launch of the game would.</summary>
+public abstract class GameTest
 {
     readonly StringWriter speaker = new StringWriter();
 
-    public JobTests()
+    protected GameTest()
     {
-        // Each test starts as a fresh launch of the game would.
         Console.SetOut(speaker);
         UnityEngine.Random.InitState(39);
         EnemyController.ghostPoints = 200;
@@ -35,6 +35,11 @@ public class JobTests
         Game.Run(KeyCode.None, 1);
     }
 
+}
+
+/// <summary>One test a job of shared/JOBS.md.</summary>
+public class JobTests : GameTest
+{
     [Fact]
     public void MenuPlaysTheFanfareThenTheMusicAndReturnStartsLevel1()
     {
@@ -49,16 +54,18 @@ public class JobTests
     }
 
     [Fact]
-    public void PlayerMovesThreeUnitsASecondAndStopsBeforeAWall()
+    public void PlayerMovesThreeUnitsASecondTurnsAtACentreAndStopsBeforeAWall()
     {
         Start(1);
         Game.Run(KeyCode.D, 50);
         Assert.Equal(1.5f, At(Game.player).x, 3);
         Assert.InRange(Played("footstep"), 5, 6);
-        Game.Run(KeyCode.RightArrow, 50);
-        Assert.Equal(new Vector3(2.5f, 0.5f, 0), At(Game.player));
-        Game.Run(KeyCode.W, 25);
-        Assert.Equal(2f, At(Game.player).y, 3);
+        // Up is walled at x 1.5, so the turn waits for the next centre.
+        Game.Run(KeyCode.W, 30);
+        Assert.Equal(2.5f, At(Game.player).x, 3);
+        Assert.InRange(At(Game.player).y, 1f, 1.5f);
+        Game.Run(KeyCode.UpArrow, 150);
+        Assert.Equal((2.5f, 8.5f), ((float)Math.Round(At(Game.player).x, 3), At(Game.player).y));
     }
 
     [Fact]
@@ -98,24 +105,32 @@ public class JobTests
     }
 
     [Fact]
-    public void GhostsLeaveThePenInTurn()
+    public void GhostsLeaveThePenInTurnAndReverseAtEachChangeOfMode()
     {
         Start(1);
         var left = new float[4];
+        var pinky = Game.ghosts[1].GetComponent<Rigidbody2D>();
+        var reversals = new List<int>();
+        var heading = pinky.velocity;
         // The sword taken at once keeps the player alive until Clyde is out.
-        for (int frame = 1; frame < 1650; frame++)
+        for (int frame = 2; frame < 1650; frame++)
         {
             Game.Run(frame <= 17 ? KeyCode.A : frame <= 51 ? KeyCode.S : KeyCode.None, 1);
             for (int i = 0; i < 4; i++)
             {
                 if (left[i] == 0 && At(Game.ghosts[i]).y < -4) left[i] = frame * Engine.frameTime;
             }
+            if (frame > 400 && pinky.velocity == -heading) reversals.Add(frame);
+            heading = pinky.velocity;
+            if (frame == 1200) Assert.True(At(pinky).y > 4, "Pinky scatters to its top-left corner");
         }
         Assert.Equal("Lives:3", Game.livesText.text);
         Assert.InRange(left[0], 0.1f, 2.3f);
         Assert.InRange(left[1], 5f, 7.2f);
         Assert.InRange(left[2], 15f, 17.2f);
         Assert.InRange(left[3], 30f, 32.2f);
+        // Out of the pen, Pinky turns back only when scatter gives way to chase at 25 s.
+        Assert.Equal(new List<int> { 1252 }, reversals);
     }
 
     [Fact]
