@@ -155,9 +155,15 @@ public class JobTests : GameTest
         var from = At(blinky);
         Game.Run(KeyCode.None, 25);
         Assert.Equal(1f, Math.Abs(from.x - At(blinky).x) + Math.Abs(from.y - At(blinky).y), 2);
-        Game.Run(KeyCode.None, 450);
+        // A second sword, taken before the 12.5 s are up, starts them again.
+        Game.Run(KeyCode.W, 17);
+        Game.Run(KeyCode.A, 51);
+        Game.Run(KeyCode.S, 10);
+        Assert.Equal(2, Played("swipe"));
+        Game.Run(KeyCode.None, 529);
+        Assert.True(Anim(blinky).GetBool("InFrightened"));
         Assert.False(Anim(blinky).GetBool("InFrightenedLate"));
-        Game.Run(KeyCode.None, 50);
+        Game.Run(KeyCode.None, 25);
         Assert.True(Anim(blinky).GetBool("InFrightenedLate"));
         Assert.Equal(0, Played("whoosh"));
         Game.Run(KeyCode.None, 125);
