@@ -7,6 +7,7 @@ namespace UnityEngine.Experimental.Rendering.Universal
     }
 }
 
+// The scripts import this namespace and use nothing from it.
 namespace UnityEngine.Rendering.Universal
 {
     class Unused { }

@@ -10,6 +10,7 @@ namespace UnityEngine.UI
     }
 }
 
+// The scripts import this namespace and use nothing from it.
 namespace UnityEngine.UIElements
 {
     class Unused { }

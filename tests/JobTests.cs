@@ -280,5 +280,8 @@ public class JobTests : GameTest
         Assert.Null(Game.walls.GetTile(new Vector3Int(-4, 9, 0)));
         Game.Run(KeyCode.None, 130);
         Assert.Equal(0, Game.scene);
+        // The won level's frozen time does not hold up the menu music.
+        Game.Run(KeyCode.None, 400);
+        Assert.Equal(1, Played("menuMusic"));
     }
 }
