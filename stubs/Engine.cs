@@ -164,6 +164,7 @@ namespace UnityEngine
             objects.Clear();
             starting.Clear();
             coroutines.Clear();
+            Physics2D.Clear();
         }
 
         internal static List<T> Live<T>() =>
@@ -266,7 +267,6 @@ namespace UnityEngine.SceneManagement
             if (pending is not int index) return;
             pending = null;
             Engine.Clear();
-            Physics2D.Clear();
             builder(index);
         }
     }
