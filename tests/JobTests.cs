@@ -20,7 +20,7 @@ public abstract class GameTest
     }
 
     internal int Played(string sound) => speaker.ToString().Split('\n').Count(line => line == "sound: " + sound);
-        internal static Animator Anim(Component c) => c.GetComponent<Animator>();
+    internal static Animator Anim(Component c) => c.GetComponent<Animator>();
     internal static Vector3 At(Component c) => c.transform.position;
 
     internal static void RunUntil(Func<bool> done, int frames)
@@ -34,7 +34,6 @@ public abstract class GameTest
         Game.Load(scene);
         Game.Run(KeyCode.None, 1);
     }
-
 }
 
 /// <summary>One test a job of shared/JOBS.md.</summary>
