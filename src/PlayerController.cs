@@ -65,10 +65,17 @@ public class PlayerController : MonoBehaviour
 
     public float turnThreshold = 0.07f;
     public float movespeed = 3f;
+    bool usePressed;
+    void Update()
+    {
+        // Key-down lasts one rendered frame, which may have no fixed step; it is kept for the next.
+        usePressed |= Input.GetKeyDown(KeyCode.E);
+    }
     void FixedUpdate()
     {
-        if (Input.GetKeyDown(KeyCode.E))
+        if (usePressed)
         {
+            usePressed = false;
             if (currItem == Item.Sword) {
                 useSword();
             }

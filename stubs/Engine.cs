@@ -124,14 +124,18 @@ namespace UnityEngine
         public static float timeScale = 1f;
     }
 
-    /// <summary>The host's side of the stand-in: one call of Frame is one frame of 0.02 s.</summary>
+    /// <summary>
+    /// The host's side of the stand-in: one call of Frame is one frame, 0.02 s unless the host sets
+    /// frameTime; as game time passes, each fixed step of 0.02 s that falls due runs in the frame.
+    /// </summary>
     public static class Engine
     {
-        public const float frameTime = 0.02f;
+        public const float fixedDeltaTime = 0.02f;
+        public static float frameTime = fixedDeltaTime;
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> starting = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        internal static double time, realtime;
+        internal static double time, realtime, fixedTime;
 
         public static void Frame()
         {
@@ -143,7 +147,7 @@ namespace UnityEngine
             foreach (var b in born) Send(b, "Awake");
             foreach (var b in born) Send(b, "Start");
             foreach (var b in Live<MonoBehaviour>()) Send(b, "Update");
-            if (Time.timeScale != 0)
+            for (; fixedTime + fixedDeltaTime <= time + 1e-6; fixedTime += fixedDeltaTime)
             {
                 foreach (var b in Live<MonoBehaviour>()) Send(b, "FixedUpdate");
                 Physics2D.Step();

@@ -100,7 +100,7 @@ namespace UnityEngine
             var bodies = Engine.Live<Rigidbody2D>();
             foreach (var body in bodies)
             {
-                body.transform.position = (Vector2)body.transform.position + body.velocity * Engine.frameTime;
+                body.transform.position = (Vector2)body.transform.position + body.velocity * Engine.fixedDeltaTime;
             }
             var colliders = Engine.Live<Collider2D>();
             var now = new HashSet<(Collider2D, Collider2D, Vector3Int)>();

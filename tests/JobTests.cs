@@ -17,6 +17,7 @@ public abstract class GameTest
         Console.SetOut(speaker);
         UnityEngine.Random.InitState(39);
         EnemyController.ghostPoints = 200;
+        Engine.frameTime = Engine.fixedDeltaTime;
     }
 
     internal int Played(string sound) => speaker.ToString().Split('\n').Count(line => line == "sound: " + sound);
@@ -245,7 +246,11 @@ public class JobTests : GameTest
         Assert.Equal("torch", Game.itemImage.sprite.name);
         Assert.Equal((5f, 0.1f, 3f, 5f), (Game.player.movespeed, Game.player.turnThreshold, Game.light.pointLightInnerRadius, Game.light.pointLightOuterRadius));
         Assert.Equal(1f, Anim(Game.player).GetLayerWeight(2));
+        // At 100 frames a second, E falls on a frame with no fixed step; the next step uses it.
+        Engine.frameTime = 0.01f;
         Game.Run(KeyCode.E, 1);
+        Game.Run(KeyCode.None, 1);
+        Engine.frameTime = Engine.fixedDeltaTime;
         Assert.Equal((3f, 5f, 7f), (Game.player.movespeed, Game.light.pointLightInnerRadius, Game.light.pointLightOuterRadius));
         Assert.Equal((0f, 1f), (Anim(Game.player).GetLayerWeight(2), Anim(Game.player).GetLayerWeight(3)));
         Assert.Equal(PlayerController.Item.None, Game.player.currItem);
