@@ -71,7 +71,6 @@ public class EnemyController : MonoBehaviour
         playercont = player.GetComponent<PlayerController>();
         rb = GetComponent<Rigidbody2D>();
         lastVel = Vector2.left;
-        lastVel = Vector2.left;
 
         canLeave = false;
         // The coroutines are held in fields because StopCoroutine needs the same IEnumerator

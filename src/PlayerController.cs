@@ -338,7 +338,6 @@ public class PlayerController : MonoBehaviour
             if (enemyController.frightenedCoroutineStorer != null){
                 enemyController.StopCoroutine(enemyController.frightenedCoroutineStorer);
                 enemyController.qThisFrightened = false;
-                enemyController.qThisFrightened = false;
             }
         }
 
