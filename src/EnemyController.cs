@@ -358,15 +358,14 @@ public class EnemyController : MonoBehaviour
                     // that point as a mirror; needs blinkyTransform set.
                     target = 2 * player.transform.position;
                     target += 2 * lastVel;
-                    var v1 = (Vector2)blinkyTransform.position;
-                    target -= v1;
+                    target -= (Vector2)blinkyTransform.position;
                     break;
                 case "Clyde":
                     target = player.transform.position;
-                    var v2 = (Vector2)transform.position - target;
+                    var fromPlayer = (Vector2)transform.position - target;
                     // Clyde chases only while over 5 units from the player (squared distance 25);
                     // closer, he heads to his scatter corner.
-                    if (25 > v2.x * v2.x + v2.y * v2.y)
+                    if (25 > fromPlayer.x * fromPlayer.x + fromPlayer.y * fromPlayer.y)
                     {
                         target = scatterTarget;
                     }
