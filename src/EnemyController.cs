@@ -61,8 +61,8 @@ public class EnemyController : MonoBehaviour
     public IEnumerator frightenedCoroutineStorer;
 
     bool canLeave;
-    IEnumerator scholder;
-    IEnumerator qlholder;
+    IEnumerator scatterChaseHolder;
+    IEnumerator queueLeaveHolder;
     
     bool startedyet;
     void Start()
@@ -75,10 +75,10 @@ public class EnemyController : MonoBehaviour
         canLeave = false;
         // The coroutines are held in fields because StopCoroutine needs the same IEnumerator
         // instance that was started.
-        scholder = ScatterChaseStates();
-        qlholder = QueueLeave();
-        StartCoroutine(scholder);
-        StartCoroutine(qlholder);
+        scatterChaseHolder = ScatterChaseStates();
+        queueLeaveHolder = QueueLeave();
+        StartCoroutine(scatterChaseHolder);
+        StartCoroutine(queueLeaveHolder);
 
         prevAnsDir = 1;
 
@@ -102,12 +102,12 @@ public class EnemyController : MonoBehaviour
             enemyAnimator.SetBool("InFrightenedLate", false);
             // Restarting both timers puts the ghost back at the start of its chase/scatter
             // schedule and its release delay.
-            StopCoroutine(scholder);
-            StopCoroutine(qlholder);
-            scholder = ScatterChaseStates();
-            qlholder = QueueLeave();
-            StartCoroutine(scholder);
-            StartCoroutine(qlholder);
+            StopCoroutine(scatterChaseHolder);
+            StopCoroutine(queueLeaveHolder);
+            scatterChaseHolder = ScatterChaseStates();
+            queueLeaveHolder = QueueLeave();
+            StartCoroutine(scatterChaseHolder);
+            StartCoroutine(queueLeaveHolder);
             player.GetComponent<Animator>().SetLayerWeight(1,0f);
             player.GetComponent<Animator>().SetLayerWeight(2,0f);
             player.GetComponent<Animator>().SetLayerWeight(3,0f);
